@@ -1,0 +1,18 @@
+using Braroro.Elvovia.TC.Libs.Abstractions.Config;
+using Braroro.Elvovia.TC.Libs.Abstractions.Util;
+
+namespace Braroro.Elvovia.TC.Omnia.MVDSAdapter.Config
+{
+    [ConfigSection("TaskMeasurement")]
+    public class TaskMeasurementConfig : ITaskMeasurementConfig
+    {
+        public bool Enabled { get; set; }
+        public bool RecoverEnabled { get; set; }
+        public TimerOptions Timer { get; set; }
+        public string IncomingQueue { get; set; }
+        public string OutcomingQueueLive { get; set; }
+        public string OutcomingQueueOffline { get; set; }
+        public int RecoveryTimerInterval { get; set; }
+        public int StoreTimerInterval { get; set; }
+    }
+}
