@@ -17,6 +17,7 @@ using Braroro.Elvovia.TC.Libs.Messaging;
 using Braroro.Elvovia.TC.Libs.StatusMap;
 using Braroro.Elvovia.TC.Omnia.Adapters.Utils;
 using Braroro.Elvovia.TC.Omnia.MVDSAdapter.Config;
+using ITimer = Braroro.Elvovia.TC.Libs.Abstractions.Util.ITimer;
 
 namespace Braroro.Elvovia.TC.Omnia.MVDSAdapter.Tasks
 {
