@@ -25,7 +25,7 @@ namespace Braroro.Elvovia.TC.Libs.MicroserviceChassis
         public static IHost Build(IDependencyFactory factory)
         {
             var builder = Host.CreateEmptyApplicationBuilder(new HostApplicationBuilderSettings { ContentRootPath = AppContext.BaseDirectory });
-            builder.Configuration.SetBasePath(AppContext.BaseDirectory).AddJsonFile("appsettings.json").AddEnvironmentVariables();
+            builder.Configuration.AddJsonFile("appsettings.json").AddEnvironmentVariables();
 
             foreach (var registration in factory.Services)
             {

@@ -82,6 +82,7 @@ namespace Braroro.Elvovia.TC.Omnia.MVDSAdapter.Tests
         public void Dispose()
         {
             Host.Dispose();
+            Directory.Delete(Folder, true);
         }
     }
 }
