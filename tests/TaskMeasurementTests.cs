@@ -29,7 +29,7 @@ namespace Braroro.Elvovia.TC.Omnia.MVDSAdapter.Tests
 
             SendIncoming(adapter, AdapterHost.Measure(99, "unknown"), AdapterHost.Measure(1, "L1"));
 
-            AdapterHost.WaitUntil(() => adapter.Messages<MarksmanMeasureDb>("mvds.measurement.incoming").Count == 0 && adapter.Messages<MarksmanMeasureDb>("mvds.measurement.live").Any());
+            AdapterHost.WaitUntil(() => !Directory.EnumerateFiles(Path.Combine(adapter.Folder, "mvds.measurement.incoming"), "*.json").Any() && adapter.Messages<MarksmanMeasureDb>("mvds.measurement.live").Any());
             var live = Assert.Single(adapter.Messages<MarksmanMeasureDb>("mvds.measurement.live"));
             Assert.Equal((1, "L1"), (live.DetectionUnitId, live.LaneIdentifier));
             Assert.NotEqual(default, live.TimeStamp);
