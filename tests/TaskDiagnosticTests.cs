@@ -61,16 +61,16 @@ namespace Braroro.Elvovia.TC.Omnia.MVDSAdapter.Tests
         [Fact]
         public void StreamLineGivesEachDetectorsState()
         {
-            var (sent, states) = Stream("2026-12-13 10:00:00,1,S01,a,b,c,00,S02,a,b,c,01,S03,a,b,c,01");
+            var (sent, states) = Stream("1,20261213100000.7577,165,S01,a,b,c,00,S02,a,b,c,01,S03,a,b,c,01");
 
             Assert.Equal("TD-1=0 TD-2=1", Assert.Single(sent));
             Assert.Equal(new Dictionary<string, WellKnownDetectionUnitStatusType> { ["TD-1"] = WellKnownDetectionUnitStatusType.Active, ["TD-2"] = WellKnownDetectionUnitStatusType.Inactive }, states);
         }
 
         [Fact]
-        public void LineWhoseFirstFieldIsNoDateIsSkipped()
+        public void LineWhoseTimestampIsNoDateIsSkipped()
         {
-            var (sent, _) = Stream("Nr. 0,1,S01,a,b,c,01,S02,a,b,c,01", "2026-12-13 10:00:00,1,S01,a,b,c,00,S02,a,b,c,00");
+            var (sent, _) = Stream("1,Nr. 0,165,S01,a,b,c,01,S02,a,b,c,01", "2,20261213100000.7577,165,S01,a,b,c,00,S02,a,b,c,00");
 
             Assert.Equal("TD-1=0 TD-2=0", Assert.Single(sent));
         }

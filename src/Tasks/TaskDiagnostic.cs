@@ -236,6 +236,8 @@ namespace Braroro.Elvovia.TC.Omnia.MVDSAdapter.Tasks
                     }
                     catch (Exception)
                     {
+                        socket.Close();
+
                         lock (locker)
                         {
                             connectedIPs.Remove(ipAddress);
@@ -287,6 +289,8 @@ namespace Braroro.Elvovia.TC.Omnia.MVDSAdapter.Tasks
                         {
                             Logger.Warn($"Error while getting the stream: {ex2}");
 
+                            socket.Close();
+
                             lock (locker)
                             {
                                 connectedIPs.Remove(ipAddress);
@@ -311,8 +315,8 @@ namespace Braroro.Elvovia.TC.Omnia.MVDSAdapter.Tasks
         private void GetDiagnosticData(Asset accessPoint, string receivedMessages)
         {
             // A chunk can hold several newline-separated lines. Empty and "\0" entries are
-            // dropped, and the rest are handled in string sort order, not arrival order.
-            var messages = receivedMessages.Split("\n").ToList().Where(x => x != "\0" && !string.IsNullOrEmpty(x)).OrderBy(x => x);
+            // dropped, and the rest are handled in the order of their packet numbers.
+            var messages = receivedMessages.Split("\n").ToList().Where(x => x != "\0" && !string.IsNullOrEmpty(x)).OrderBy(x => int.TryParse(x.Split(",")[0], out var nr) ? nr : -1);
 
             foreach (var receivedmessage in messages)
             {
@@ -327,16 +331,23 @@ namespace Braroro.Elvovia.TC.Omnia.MVDSAdapter.Tasks
 
                 try
                 {
-                    // If the first field is not a date, this throws and the line is logged and
-                    // skipped.
-                    var mvdsDateTime = DateTime.Parse(parts[0], CultureInfo.InvariantCulture);
+                    // The first field is the packet number and the second the timestamp. If it is
+                    // not a date, this throws and the line is logged and skipped.
+                    var mvdsDateTime = DateTime.ParseExact(parts[1], "yyyyMMddHHmmss.FFFF", CultureInfo.InvariantCulture);
 
                     for (var i = 0; i < detectors.Count; i++)
                     {
                         // The status is read from the field four places after the field equal to
-                        // the detector's code. A bad index or a non-numeric value throws, and the
-                        // catch below then drops the whole line.
-                        var detectorStatus = int.Parse(parts[Array.FindIndex(parts, x => x == detectors.ElementAt(i).Code) + 4]);
+                        // the detector's code; a detector whose code is not in the line is skipped.
+                        // A bad index or a non-numeric value throws, and the catch below then drops
+                        // the whole line.
+                        var codeIndex = Array.FindIndex(parts, x => x == detectors.ElementAt(i).Code);
+                        if (codeIndex < 0)
+                        {
+                            continue;
+                        }
+
+                        var detectorStatus = int.Parse(parts[codeIndex + 4]);
 
                         var detectorState = WellKnownDetectionUnitStatusType.Active;
 
@@ -426,6 +437,7 @@ namespace Braroro.Elvovia.TC.Omnia.MVDSAdapter.Tasks
 
         protected override void Dispose(bool disposing)
         {
+            timerForConnectingToDevices?.Dispose();
             base.Dispose(disposing);
         }
     }
