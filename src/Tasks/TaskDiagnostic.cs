@@ -260,13 +260,13 @@ namespace Braroro.Elvovia.TC.Omnia.MVDSAdapter.Tasks
                     {
                         try
                         {
-                            int b = socket.EndReceive(ar);
+                            int bytesRead = socket.EndReceive(ar);
 
                             // A zero-byte read means the unit closed the stream. The socket is
                             // closed and the IP is released so a later tick reconnects.
-                            if (b > 0)
+                            if (bytesRead > 0)
                             {
-                                var message = Encoding.ASCII.GetString(data, 0, b);
+                                var message = Encoding.ASCII.GetString(data, 0, bytesRead);
 
                                 GetDiagnosticData(du, message);
 
