@@ -36,7 +36,7 @@ namespace Braroro.Elvovia.TC.Omnia.MVDSAdapter.Tasks
         private object locker = new object();
 
         private List<string> connectedIPs = new List<string>();
-        private List<string> tryngToConnectIPs = new List<string>();
+        private List<string> tryingToConnectIPs = new List<string>();
 
         #endregion
 
@@ -192,7 +192,7 @@ namespace Braroro.Elvovia.TC.Omnia.MVDSAdapter.Tasks
             // lists from different threads.
             lock (locker)
             {
-                if (connectedIPs.Any(ip => ip == ipAddress) || tryngToConnectIPs.Any(ip => ip == ipAddress))
+                if (connectedIPs.Any(ip => ip == ipAddress) || tryingToConnectIPs.Any(ip => ip == ipAddress))
                 {
                     return;
                 }
@@ -211,7 +211,7 @@ namespace Braroro.Elvovia.TC.Omnia.MVDSAdapter.Tasks
                 // the connect is pending does not open a second socket.
                 lock (locker)
                 {
-                    tryngToConnectIPs.Add(ipAddress);
+                    tryingToConnectIPs.Add(ipAddress);
                 }
 
                 sender.BeginConnect(ip, port, asyncResult =>
@@ -220,7 +220,7 @@ namespace Braroro.Elvovia.TC.Omnia.MVDSAdapter.Tasks
                     {
                         // The IP leaves the pending list whether or not the connect succeeded. On
                         // failure it stays out of both lists, so the next tick retries it.
-                        tryngToConnectIPs.Remove(ipAddress);
+                        tryingToConnectIPs.Remove(ipAddress);
                     }
 
                     // This is the socket passed as the state argument to BeginConnect.
